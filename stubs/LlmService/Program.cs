@@ -87,7 +87,7 @@ app.MapPost("/v1/ocr/plate", async (PlateRequest req) =>
         return new PlateCandidate(g.Key,
             plate.Success ? $"{plate.Groups[1]}-{(digits.Length == 5 ? digits[..3] + "." + digits[3..] : digits)}" : g.Key,
             plate.Success, g.Count() / 3.0, g.Count(), lines.Count > 1 ? "2-line" : "1-line",
-            new OcrBox(lines.Min(l => l.Box!.Left), lines.Min(l => l.Box!.Top), lines.Max(l => l.Box!.Right), lines.Max(l => l.Box!.Bottom)));
+            Union(lines.Select(l => l.Box!)));
     }).OrderByDescending(p => p.Valid).ThenByDescending(p => p.Votes).Take(req.MaxCandidates ?? 5).ToList();
     return new PlateResponse(plates, plates.FirstOrDefault(p => p.Valid), image.Width, image.Height,
         reads.Count > 0 ? 1 : 0, clock.ElapsedMilliseconds);
@@ -148,10 +148,12 @@ static async Task<List<OcrLine>> Ocr(SKBitmap image, OcrRegion? region, string l
         .GroupBy(c => (c[2], c[3], c[4]))
         .Select(words =>
         {
-            var boxes = words.Select(c => c[6..10].Select(int.Parse).ToArray()).ToList();
+            var boxes = words.Select(c => c[6..10].Select(int.Parse).ToArray())
+                .Select(b => new OcrBox(crop.Left + b[0], crop.Top + b[1], crop.Left + b[0] + b[2], crop.Top + b[1] + b[3]));
             return new OcrLine(string.Join(' ', words.Select(c => c[11].Trim())),
-                words.Average(c => double.Parse(c[10], CultureInfo.InvariantCulture)) / 100,
-                new OcrBox(crop.Left + boxes.Min(b => b[0]), crop.Top + boxes.Min(b => b[1]),
-                    crop.Left + boxes.Max(b => b[0] + b[2]), crop.Top + boxes.Max(b => b[1] + b[3])));
+                words.Average(c => double.Parse(c[10], CultureInfo.InvariantCulture)) / 100, Union(boxes));
         }).ToList();
 }
+
+static OcrBox Union(IEnumerable<OcrBox> boxes) => boxes.Aggregate((a, b) => new OcrBox(
+    Math.Min(a.Left, b.Left), Math.Min(a.Top, b.Top), Math.Max(a.Right, b.Right), Math.Max(a.Bottom, b.Bottom)));
